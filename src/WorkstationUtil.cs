@@ -134,9 +134,20 @@ namespace WorkstationUtil
 
 		private Control m_MainControl;
 
+		/// <summary>This private attribute is reference to the lock-up dialog while it is shown.</summary>
+		/// <value>A borderless topmost form covering the primary screen, or null.</value>
+		private Form m_LockUpDialog;
+
 		#endregion
 
 		#region functions
+
+		/// <summary>Creates the utility for its owner.</summary>
+		/// <param name="a_Owner">The owner, told of Internet Explorer blocking changes and asked for the lock-up dialog's GUI thread.</param>
+		public CWorkstationUtil(IWorkstationUtilOwner a_Owner)
+		{
+			m_Owner = a_Owner;
+		}
 
 		/// <summary>Starts an application.</summary>
 		/// <param name="a_Name">The name of the application to start.  This must be a valid path on the file system, or a URL.</param>
@@ -249,6 +260,18 @@ namespace WorkstationUtil
 			{
 				m_MainControl.BeginInvoke((Action)CreateLockUpDialog);
 			}
+		}
+
+		/// <summary>Creates and shows the lock-up dialog, covering the whole primary screen.</summary>
+		private void CreateLockUpDialog()
+		{
+			m_LockUpDialog = new Form();
+			m_LockUpDialog.FormBorderStyle = FormBorderStyle.None;
+			m_LockUpDialog.TopMost = true;
+			//A maximized window needs a window manager, which a locked screen can't count on.
+			m_LockUpDialog.StartPosition = FormStartPosition.Manual;
+			m_LockUpDialog.Bounds = Screen.PrimaryScreen.Bounds;
+			m_LockUpDialog.Show();
 		}
 
 		private unsafe short TCMRemoveApplicationHook()
@@ -398,6 +421,45 @@ namespace WorkstationUtil
 			}
 		}
 
+		/// <summary>In managing mode 2, kills a process on the deny list unless it is one of the started applications.</summary>
+		/// <param name="a_Args">The process that started.</param>
+		private void ProcessStarted(ProcessEventArgs a_Args)
+		{
+			lock (this)
+			{
+				if (m_lAppManagingMode != 2 || m_strDenyApps == null)
+				{
+					return;
+				}
+				try
+				{
+					string Name = a_Args.Process.ProcessName.ToLowerInvariant();
+					if (Name.IndexOf(".exe") == -1)
+					{
+						Name = Name + ".exe";
+					}
+					if (m_strDenyApps.Contains(Name))
+					{
+						if (m_AllowedApps != null)
+						{
+							foreach (Process l_Proc in m_AllowedApps)
+							{
+								if (l_Proc.Id == a_Args.Process.Id)
+								{
+									return;
+								}
+							}
+						}
+						a_Args.Process.Kill();
+					}
+				}
+				catch (Exception)
+				{
+					//The process is already gone.
+				}
+			}
+		}
+
 		private void CheckAllProcesses()
 		{
 			Process[] ArrayOfCurrentlyRunningProcesses = Process.GetProcesses();
@@ -502,6 +564,13 @@ namespace WorkstationUtil
 			{
 
 			}
+		}
+
+		/// <summary>Stops the windowed application killer and the process watcher.</summary>
+		private void cyr()
+		{
+			m_MonitorWindows = false;
+			WatchProcesses(false);
 		}
 
 		#region IDisposable Implementation
