@@ -120,9 +120,9 @@ namespace WorkstationUtil
 
 		private ArrayList m_AllowedApps;
 
-		private ArrayList m_strAllowedApps;
+		public ArrayList m_strAllowedApps;
 
-		private ArrayList m_strDenyApps;
+		public ArrayList m_strDenyApps;
 
 		private bool m_MonitorWindows;
 
@@ -291,7 +291,7 @@ namespace WorkstationUtil
 		///<summary>Configures the application management mode of the utility.</summary>
 		///<param name="a_lMode">Application managing mode to be set.</param>
 
-		private short TCMSetApplicationManagingMode(int a_lMode)
+		public short TCMSetApplicationManagingMode(int a_lMode)
 		{
 			m_lAppManagingMode = a_lMode;
 			switch (a_lMode)
