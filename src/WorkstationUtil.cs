@@ -262,6 +262,32 @@ namespace WorkstationUtil
 			}
 		}
 
+		/// <summary>Locks the workstation: shows the lock-up dialog on the owner's GUI thread.</summary>
+		public void LockWorkstation()
+		{
+			m_MainControlEventThread = new Thread(MainControlEventThreadProc);
+			m_MainControlEventThread.Start();
+		}
+
+		/// <summary>Unlocks the workstation: closes the lock-up dialog on the owner's GUI thread.</summary>
+		public void UnlockWorkstation()
+		{
+			if (m_MainControl != null)
+			{
+				m_MainControl.BeginInvoke((CloseDialogDelegate)CloseLockUpDialog);
+			}
+		}
+
+		/// <summary>Closes the lock-up dialog, if it is shown.</summary>
+		private void CloseLockUpDialog()
+		{
+			if (m_LockUpDialog != null)
+			{
+				m_LockUpDialog.Close();
+				m_LockUpDialog = null;
+			}
+		}
+
 		/// <summary>Creates and shows the lock-up dialog, covering the whole primary screen.</summary>
 		private void CreateLockUpDialog()
 		{
