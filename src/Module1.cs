@@ -52,14 +52,14 @@ internal static class Module1
 	/// <summary>Copies a native buffer into another.</summary>
 	/// <param name="a_Target">The buffer to copy into.</param>
 	/// <param name="a_Source">The buffer to copy.</param>
-	internal static unsafe void cba(NativeBuffer* a_Target, NativeBuffer* a_Source)
+	internal static unsafe void CopyBuffer(NativeBuffer* a_Target, NativeBuffer* a_Source)
 	{
 		*a_Target = *a_Source;
 	}
 
 	/// <summary>Clears a native buffer.</summary>
 	/// <param name="a_Buffer">The buffer to clear.</param>
-	internal static unsafe void caz(NativeBuffer* a_Buffer)
+	internal static unsafe void ClearBuffer(NativeBuffer* a_Buffer)
 	{
 		*a_Buffer = default(NativeBuffer);
 	}
@@ -67,7 +67,7 @@ internal static class Module1
 	/// <summary>Removes the lock-up owner's application hook.</summary>
 	/// <remarks>No file installs a hook, so there is none to remove.</remarks>
 	/// <param name="a_lockUp">The lock-up owner.</param>
-	internal static unsafe short cum(RROCLockupOwner* a_lockUp)
+	internal static unsafe short RemoveApplicationHook(RROCLockupOwner* a_lockUp)
 	{
 		return (0);
 	}

@@ -302,7 +302,7 @@ namespace WorkstationUtil
 
 		private unsafe short TCMRemoveApplicationHook()
 		{
-			return Module1.cum(m_lockUp);
+			return Module1.RemoveApplicationHook(m_lockUp);
 		}
 
 		/// <summary>Close a application opened in the workstation and known only by its window handle.</summary>
@@ -593,7 +593,7 @@ namespace WorkstationUtil
 		}
 
 		/// <summary>Stops the windowed application killer and the process watcher.</summary>
-		private void cyr()
+		private void StopApplicationManaging()
 		{
 			m_MonitorWindows = false;
 			WatchProcesses(false);
@@ -605,7 +605,7 @@ namespace WorkstationUtil
 		{
 			if (disposing)
 			{
-				cyr();
+				StopApplicationManaging();
 			}
 		}
 
@@ -629,13 +629,13 @@ internal struct NativeBuffer
 	[SpecialName]
 	public static unsafe void Assign(NativeBuffer* target, NativeBuffer* source)
 	{
-		Module1.cba(target, source);
+		Module1.CopyBuffer(target, source);
 	}
 
 	[SpecialName]
 	public static unsafe void Release(NativeBuffer* buffer)
 	{
-		Module1.caz(buffer);
+		Module1.ClearBuffer(buffer);
 	}
 }
 
