@@ -155,8 +155,6 @@ namespace WorkstationUtil
 		/// <param name="a_RestartOnExit">Whether or not to restart the application if it exits.</param>
 		public void StartApplication(string a_Name, string a_Args, bool a_RestartOnExit)
 		{
-			const bool TRUE = true;
-
 			a_Name = a_Name.ToLowerInvariant();
 
 			FileStartInfo l_StartInfo = new FileStartInfo(a_Name);
@@ -180,7 +178,7 @@ namespace WorkstationUtil
 			}
 			m_AllowedApps.Add(l_StartInfo.Process);
 
-			if (a_RestartOnExit == TRUE)
+			if (a_RestartOnExit)
 			{
 				//Make sure the watcher is on.
 				WatchProcesses(true);
@@ -333,9 +331,8 @@ namespace WorkstationUtil
 				m_MonitorWindows = true;
 				if (m_KillerThread == null)
 				{
-					Thread t = new Thread(WindowedAppKiller);
-					m_KillerThread = t;
-					t.Start();
+					m_KillerThread = new Thread(WindowedAppKiller);
+					m_KillerThread.Start();
 				}
 				break;
 			case 2:
@@ -361,8 +358,7 @@ namespace WorkstationUtil
 
 		private void WatchProcesses(bool a_Enable)
 		{
-			const bool True = true;
-			if (a_Enable == True)
+			if (a_Enable)
 			{
 				if (m_Watcher != null)
 				{
@@ -398,13 +394,12 @@ namespace WorkstationUtil
 
 		private void ProcessExited(ProcessEventArgs a_Args)
 		{
-			const bool TRUE = true;
 			lock (this)
 			{
 				//Re-add the process so we know it is ok.
 				if (m_AllowedApps != null)
 				{
-					if (a_Args.Restarted == TRUE)
+					if (a_Args.Restarted)
 					{
 						m_AllowedApps.Add(a_Args.Process);
 					}
@@ -416,7 +411,7 @@ namespace WorkstationUtil
 						{
 							//If the process is restarted we must remove it's OLD process
 							//from the list.
-							if (a_Args.Restarted == TRUE)
+							if (a_Args.Restarted)
 							{
 								if (proc.Id == a_Args.OldProcess.Id)
 								{
@@ -489,8 +484,7 @@ namespace WorkstationUtil
 		private void CheckAllProcesses()
 		{
 			Process[] ArrayOfCurrentlyRunningProcesses = Process.GetProcesses();
-			int Count = ArrayOfCurrentlyRunningProcesses.Length;
-			for (int i = 0; i < Count; i++)
+			for (int i = 0; i < ArrayOfCurrentlyRunningProcesses.Length; i++)
 			{
 				ProcessStarted(new ProcessEventArgs(ArrayOfCurrentlyRunningProcesses[i]));
 			}
@@ -500,8 +494,7 @@ namespace WorkstationUtil
 		{
 			try
 			{
-				const bool TRUE = true;
-				while (m_MonitorWindows == TRUE)
+				while (m_MonitorWindows)
 				{
 					lock (this)
 					{
@@ -515,8 +508,7 @@ namespace WorkstationUtil
 								try
 								{
 									//don't block application with no windows.
-									IntPtr p = new IntPtr(0);
-									if (apps[i].MainWindowHandle != p)
+									if (apps[i].MainWindowHandle != IntPtr.Zero)
 									{
 										Name = apps[i].ProcessName.ToLowerInvariant();
 										if (Name.IndexOf(".exe") == -1)
@@ -550,7 +542,7 @@ namespace WorkstationUtil
 					}
 					//It is possible to have fail processes we will sleep and call again
 					//to ensure the processes are dead early on.
-					for (int i = 0; (i < 1000) && (m_MonitorWindows == TRUE); i += 50)
+					for (int i = 0; (i < 1000) && m_MonitorWindows; i += 50)
 					{
 						Thread.Sleep(50);
 					}
@@ -564,14 +556,13 @@ namespace WorkstationUtil
 
 		private void CheckIEBlock()
 		{
-			const bool TRUE = true;
 			bool test = false;
 			try
 			{
 				switch (m_lAppManagingMode)
 				{
 				case 2:
-					if (m_strDenyApps != null && m_strDenyApps.Contains("iexplore.exe") == TRUE) test = true;
+					if (m_strDenyApps != null && m_strDenyApps.Contains("iexplore.exe")) test = true;
 					break;
 				case 1:
 					if (m_strAllowedApps == null) test = true;
