@@ -556,24 +556,24 @@ namespace WorkstationUtil
 
 		private void CheckIEBlock()
 		{
-			bool test = false;
+			bool l_blBlock = false;
 			try
 			{
 				switch (m_lAppManagingMode)
 				{
 				case 2:
-					if (m_strDenyApps != null && m_strDenyApps.Contains("iexplore.exe")) test = true;
+					if (m_strDenyApps != null && m_strDenyApps.Contains("iexplore.exe")) l_blBlock = true;
 					break;
 				case 1:
-					if (m_strAllowedApps == null) test = true;
+					if (m_strAllowedApps == null) l_blBlock = true;
 					else
-						if (!m_strAllowedApps.Contains("iexplore.exe")) test = true;
+						if (!m_strAllowedApps.Contains("iexplore.exe")) l_blBlock = true;
 					break;
 				}
-				if (test != m_bIEBlock)
+				if (l_blBlock != m_bIEBlock)
 				{
-					m_bIEBlock = test;
-					m_Owner.OnIEBlockingModeChanged(test);
+					m_bIEBlock = l_blBlock;
+					m_Owner.OnIEBlockingModeChanged(l_blBlock);
 				}
 
 			}
